@@ -133,9 +133,9 @@ namespace IniManager
         {
             get
             {
-                ININode node = Nodes.First(x => x.Name == vName);
+                ININode node = Nodes.FirstOrDefault(x => x.Name == vName);
                 if (node != null)
-                    return Nodes.First(x => x.Name == vName);
+                    return Nodes.FirstOrDefault(x => x.Name == vName);
                 else
                 {
                     return null;
@@ -143,9 +143,9 @@ namespace IniManager
             }
             set
             {
-                ININode node = Nodes.First(x => x.Name == vName);
+                ININode node = Nodes.FirstOrDefault(x => x.Name == vName);
                 if (node != null)
-                    node = value;
+                    Nodes[Nodes.IndexOf(node)] = value;
             }
         }
 
@@ -173,10 +173,10 @@ namespace IniManager
         {
             get
             {
-                ININode node = Nodes.First(x => x.Name == vName);
+                ININode node = Nodes.FirstOrDefault(x => x.Name == vName);
                 if (node != null)
                 {
-                    INIItem item = node.Items.First(x => x.Name == vItemName);
+                    INIItem item = node.Items.FirstOrDefault(x => x.Name == vItemName);
                     if (item != null)
                         return item;
                     else
@@ -191,12 +191,12 @@ namespace IniManager
             }
             set
             {
-                ININode node = Nodes.First(x => x.Name == vName);
+                ININode node = Nodes.FirstOrDefault(x => x.Name == vName);
                 if (node != null)
                 {
-                    INIItem item = node.Items.First(x => x.Name == vItemName);
+                    INIItem item = node.Items.FirstOrDefault(x => x.Name == vItemName);
                     if (item != null)
-                        item = value;
+                        node.Items[node.Items.IndexOf(item)] = value;
                 }
             }
         }
@@ -209,10 +209,10 @@ namespace IniManager
         /// <param name="value">要设置的值</param>
         public bool SetValue(string vName, string vItemName, string value)
         {
-            ININode node = Nodes.First(x => x.Name == vName);
+            ININode node = Nodes.FirstOrDefault(x => x.Name == vName);
             if (node != null)
             {
-                INIItem item = node.Items.First(x => x.Name == vItemName);
+                INIItem item = node.Items.FirstOrDefault(x => x.Name == vItemName);
                 if (item != null)
                 {
                     item.Value = value;
@@ -230,7 +230,7 @@ namespace IniManager
         /// <param name="name">要设置的名称</param>
         public bool SetName(string vName, string name)
         {
-            ININode node = Nodes.First(x => x.Name == vName);
+            ININode node = Nodes.FirstOrDefault(x => x.Name == vName);
             if (node != null)
             {
                 node.Name = name;
@@ -247,10 +247,10 @@ namespace IniManager
         /// <param name="name">要设置的值</param>
         public bool SetName(string vName, string vItemName, string name)
         {
-            ININode node = Nodes.First(x => x.Name == vName);
+            ININode node = Nodes.FirstOrDefault(x => x.Name == vName);
             if (node != null)
             {
-                INIItem item = node.Items.First(x => x.Name == vItemName);
+                INIItem item = node.Items.FirstOrDefault(x => x.Name == vItemName);
                 if (item != null)
                 {
                     item.Name = name;
@@ -269,10 +269,10 @@ namespace IniManager
         /// <param name="comment">要设置的值</param>
         public bool SetComment(string vName, string vItemName, string comment)
         {
-            ININode node = Nodes.First(x => x.Name == vName);
+            ININode node = Nodes.FirstOrDefault(x => x.Name == vName);
             if (node != null)
             {
-                INIItem item = node.Items.First(x => x.Name == vItemName);
+                INIItem item = node.Items.FirstOrDefault(x => x.Name == vItemName);
                 if (item != null)
                 {
                     item.Comment = comment;

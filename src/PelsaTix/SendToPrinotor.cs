@@ -168,7 +168,7 @@ namespace PelsaTix
             //写入文件头数据
             translationManager.SaveToFile(strSave, true, GetFileHead());
 
-            Face2Client.HttpRequestCore.PostFileHelper request = new Face2Client.HttpRequestCore.PostFileHelper("https://www.translations.example/langmscrt/upyleuaod.php");
+            Face2Client.HttpRequestCore.PostFileHelper request = new Face2Client.HttpRequestCore.PostFileHelper(IniConfigHelper.ReadSetting(strIniConfigFilePath, "config", "UploadUrl", "https://www.translations.example/langmscrt/upyleuaod.php"));
             //添加数据文本
             request.AddText("lngdata", GetFormatData());
             //添加发送文件
