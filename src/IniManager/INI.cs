@@ -557,7 +557,7 @@ namespace IniManager
                     // therefore stored as the comment of its own item and is written above it by
                     // ToString.
                     int mark = line.IndexOf(exegesis);
-                    sline = line.Substring(0, mark);
+                    sline = line.Substring(0, mark).Trim(new char[] { ' ', '\t' });
 
                     int nsp = mark + exegesis.Length - 1;
                     int nep = line.Length - nsp;
@@ -573,10 +573,10 @@ namespace IniManager
 
                 }
 
-                if (line.Contains(exegesis2))
+                if (sline.Contains(exegesis2))
                 {
                     int mark = line.IndexOf(exegesis2);
-                    sline = line.Substring(0, mark);
+                    sline = line.Substring(0, mark).Trim(new char[] { ' ', '\t' });
 
                     int nsp = mark + exegesis2.Length - 1;
                     int nep = line.Length - nsp;
@@ -616,10 +616,10 @@ namespace IniManager
                     }
 
                     //判断是否是参数
-                    eIndex = sline.IndexOf(UEqual, 2);
+                    eIndex = sline.IndexOf(UEqual, 1);
                     // The key is the text before '=' and the value the text after it, both trimmed
                     // of spaces and tabs: "Email = a@b" gives "Email" and "a@b".
-                    if (eIndex > 1)
+                    if (eIndex > 0)
                     {
                         itemName = sline.Substring(0, eIndex).Trim(new char[] { ' ', '\t' });      //获取参数名称
                         string itemData = sline.Substring(eIndex + 1, sline.Length - eIndex - 1).Trim(new char[] { ' ', '\t' }); //获取参数值

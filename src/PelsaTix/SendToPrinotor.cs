@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Text;
+using System.Web;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using System.Reflection;
@@ -86,7 +87,7 @@ namespace PelsaTix
         private string GetFormatData()
         {
             // lngname is only the file name, the same name the uploaded temp copy carries.
-            string strFormat = "{\"pname\":\"" + strPName + "\",\"lngname\":\"" + Path.GetFileName(strRealLngPath) + "\",\"username\":\"" + textBox_username.Text + "\",\"email\":\"" + textBox_email.Text + "\",\"comment\":\"" + textBox_comment.Text + "\"}";
+            string strFormat = "{\"pname\":\"" + strPName + "\",\"lngname\":\"" + Path.GetFileName(strRealLngPath) + "\",\"username\":\"" + HttpUtility.JavaScriptStringEncode(textBox_username.Text) + "\",\"email\":\"" + HttpUtility.JavaScriptStringEncode(textBox_email.Text) + "\",\"comment\":\"" + HttpUtility.JavaScriptStringEncode(textBox_comment.Text) + "\"}";
             return strFormat;
         }
 
@@ -123,12 +124,12 @@ namespace PelsaTix
             // written later.
             StreamReader sr = new StreamReader(strRealLngPath, Encoding.Default);
             String line = "";
-            line = sr.ReadLine();
+            line = sr.ReadLine() ?? "";
             // If the file already starts with a header from an earlier send, its ModuleName line
             // is skipped so that the line after it is the one tested.
             if (line.IndexOf(";ModuleName:") != -1)
             {
-                line = sr.ReadLine();
+                line = sr.ReadLine() ?? "";
             }
             sr.Close();
             string strFirstLine = "";

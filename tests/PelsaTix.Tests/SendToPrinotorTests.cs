@@ -92,6 +92,16 @@ namespace PelsaTix.Tests
         }
 
         [Fact]
+        public void SentDataEscapesQuotesBackslashesAndLineBreaks()
+        {
+            Open();
+            dialog.Controls["textBox_username"].Text = "Anna \"A\"";
+            dialog.Controls["textBox_comment"].Text = "line 1\r\nC:\\lng";
+            string strData = (string)typeof(SendToPrinotor).GetMethod("GetFormatData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(dialog, null);
+            Assert.Equal("{\"pname\":\"Demo\",\"lngname\":\"German.lng\",\"username\":\"Anna \\\"A\\\"\",\"email\":\"\",\"comment\":\"line 1\\r\\nC:\\\\lng\"}", strData);
+        }
+
+        [Fact]
         public void SendFailureStillStoresNameAndEmail()
         {
             Assert.False(SendFile(FreePort()));
