@@ -7,7 +7,7 @@ namespace PelsaTix
     /// </summary>
     public class UnTranslated
     {
-        public string strValueNane { get; set; }
+        public string strValueName { get; set; }
         public Int32 nRowIndex { get; set; }
         public UnTranslated()
         {
