@@ -87,8 +87,7 @@ namespace PelsaTix
         private string GetFormatData()
         {
             // lngname is only the file name, the same name the uploaded temp copy carries.
-            string strFormat = "{\"pname\":\"" + strPName + "\",\"lngname\":\"" + Path.GetFileName(strRealLngPath) + "\",\"username\":\"" + HttpUtility.JavaScriptStringEncode(textBox_username.Text) + "\",\"email\":\"" + HttpUtility.JavaScriptStringEncode(textBox_email.Text) + "\",\"comment\":\"" + HttpUtility.JavaScriptStringEncode(textBox_comment.Text) + "\"}";
-            return strFormat;
+            return "{\"pname\":\"" + strPName + "\",\"lngname\":\"" + Path.GetFileName(strRealLngPath) + "\",\"username\":\"" + HttpUtility.JavaScriptStringEncode(textBox_username.Text) + "\",\"email\":\"" + HttpUtility.JavaScriptStringEncode(textBox_email.Text) + "\",\"comment\":\"" + HttpUtility.JavaScriptStringEncode(textBox_comment.Text) + "\"}";
         }
 
         /// <summary> 
@@ -123,8 +122,7 @@ namespace PelsaTix
             // Reads the language file at strRealLngPath in the system code page, not the temp copy
             // written later.
             StreamReader sr = new StreamReader(strRealLngPath, Encoding.Default);
-            String line = "";
-            line = sr.ReadLine() ?? "";
+            string line = sr.ReadLine() ?? "";
             // If the file already starts with a header from an earlier send, its ModuleName line
             // is skipped so that the line after it is the one tested.
             if (line.IndexOf(";ModuleName:") != -1)
@@ -141,7 +139,7 @@ namespace PelsaTix
             }
 
             // Header lines keep this order. SendTime uses the current culture's date format.
-            string strHead = strFirstLine + ";ModuleName:" + strPName +
+            return strFirstLine + ";ModuleName:" + strPName +
                                     "\r\n;EnglishMD5:" + getMD5ByMD5CryptoService(strEnglish) +
                                     "\r\n;SendTime:" + DateTime.Now.ToString() +
                                     "\r\n;ClientVersion:" + strVer +
@@ -149,7 +147,6 @@ namespace PelsaTix
                                     "\r\n;UserName:" + textBox_username.Text +
                                     "\r\n;Email:" + textBox_email.Text +
                                     "\r\n";
-            return strHead;
         }
 
         //发送文件
